@@ -39,6 +39,8 @@ namespace WGridComboBox
 			grid.CellEnter += CellEnter;
 			grid.CellLeave += Cellleave;
 			grid.CellValueChanged += CellValueChanged;
+			grid.PreviewKeyDown += GridPreviewKeyDown;
+			grid.CellBeginEdit += CellBeginEdit;
 		}
 
 		/// <summary>

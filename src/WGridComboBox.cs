@@ -37,7 +37,7 @@ namespace WGridComboBox
 			FlatStyle = FlatStyle.Flat;
 			grid = srcGrid;
 			grid.CellEnter += CellEnter;
-			grid.CellLeave += Cellleave;
+			grid.CellLeave += CellLeave;
 			grid.CellValueChanged += CellValueChanged;
 			grid.PreviewKeyDown += GridPreviewKeyDown;
 			grid.CellBeginEdit += CellBeginEdit;
@@ -130,7 +130,7 @@ namespace WGridComboBox
 			}
 		}
 
-		private void Cellleave(object sender, DataGridViewCellEventArgs e)
+		private void CellLeave(object sender, DataGridViewCellEventArgs e)
 		{
 			Hide();
 		}

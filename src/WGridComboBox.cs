@@ -74,11 +74,11 @@ namespace WGridComboBox
 			// that Caps Lock and Shift cancel each other out, e.g. 'A' with neither pressed gives
 			// 97 ('a').
 			preKey = MapVirtualKey((int)e.KeyCode, 2);
-			if ((int)e.KeyCode >= 65 && (int)e.KeyCode <= 90)
+			if (e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z)
 			{
 				if (Control.IsKeyLocked(Keys.Capital))
 				{
-					preKey = (e.Shift ? ((int)e.KeyCode - 65 + 97) : e.KeyValue);
+					preKey = (e.Shift ? (e.KeyCode - Keys.A + 'a') : e.KeyValue);
 				}
 				else if (e.Shift)
 				{
@@ -86,7 +86,7 @@ namespace WGridComboBox
 				}
 				else
 				{
-					preKey = (int)e.KeyCode - 65 + 97;
+					preKey = e.KeyCode - Keys.A + 'a';
 				}
 			}
 		}

@@ -52,8 +52,7 @@ namespace WGridComboBox
 		{
 			colNeed.Clear();
 			cellNeed.Clear();
-			int num = colVal.Split(';').Length - 1;
-			for (int i = 0; i <= num; i++)
+			for (int i = 0; i < colVal.Split(';').Length; i++)
 			{
 				if (Operators.CompareString(colVal.Split(';')[i].Split('.')[1], "*", TextCompare:  false) == 0)
 				{

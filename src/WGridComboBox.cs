@@ -54,7 +54,7 @@ namespace WGridComboBox
 			cellNeed.Clear();
 			for (int i = 0; i < colVal.Split(';').Length; i++)
 			{
-				if (Operators.CompareString(colVal.Split(';')[i].Split('.')[1], "*", TextCompare:  false) == 0)
+				if (Operators.CompareString(colVal.Split(';')[i].Split('.')[1], "*", TextCompare: false) == 0)
 				{
 					colNeed.Add(colVal.Split(';')[i].Split('.')[0], colVal.Split(';')[i].Split('.')[0]);
 				}
@@ -97,7 +97,7 @@ namespace WGridComboBox
 			{
 				curRow = e.RowIndex;
 				curCol = e.ColumnIndex;
-				Rectangle cellDisplayRectangle = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, grid.CurrentRow.Index, cutOverflow:  false);
+				Rectangle cellDisplayRectangle = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, grid.CurrentRow.Index, cutOverflow: false);
 				// The grid's Left and Top are added because these offsets assume the combo box
 				// shares the grid's container.
 				Left = cellDisplayRectangle.Left + grid.Left;
@@ -118,7 +118,7 @@ namespace WGridComboBox
 				else
 				{
 					Text = Conversions.ToString(Strings.Chr(preKey));
-					if (Operators.CompareString(Text, "", TextCompare:  false) == 0)
+					if (Operators.CompareString(Text, "", TextCompare: false) == 0)
 					{
 						Text = Conversions.ToString(grid.CurrentCell.Value);
 					}
@@ -144,7 +144,7 @@ namespace WGridComboBox
 			{
 				curRow = e.RowIndex;
 				curCol = e.ColumnIndex;
-				Rectangle cellDisplayRectangle = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, grid.CurrentRow.Index, cutOverflow:  false);
+				Rectangle cellDisplayRectangle = grid.GetCellDisplayRectangle(grid.CurrentCell.ColumnIndex, grid.CurrentRow.Index, cutOverflow: false);
 				Left = cellDisplayRectangle.Left + grid.Left;
 				Width = cellDisplayRectangle.Width;
 				Top = cellDisplayRectangle.Top + grid.Top;
@@ -162,7 +162,7 @@ namespace WGridComboBox
 				else
 				{
 					Text = Conversions.ToString(Strings.Chr(preKey));
-					if (Operators.CompareString(Text, "", TextCompare:  false) == 0)
+					if (Operators.CompareString(Text, "", TextCompare: false) == 0)
 					{
 						Text = Conversions.ToString(grid.CurrentCell.Value);
 					}
